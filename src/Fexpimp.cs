@@ -58,6 +58,7 @@ namespace obnefen._1
                                 "Não foi possivel encontrar: " + mydocpath);
 
                         var dirc = new DirectoryInfo(mydocpath1);
+                        dirc.Create();
                         // The export folder gets the data folder's access rules. Protecting them
                         // from inheritance with preservation turns the inherited rules into
                         // explicit ones.
@@ -140,9 +141,9 @@ namespace obnefen._1
                         {
                             while (reader.Read())
                             {
+                                var conn_excel = new OleDbConnection();
                                 try
                                 {
-                                    var conn_excel = new OleDbConnection();
                                     var cmd = new OleDbCommand();
                                     string sqlexcel;
 
@@ -171,6 +172,7 @@ namespace obnefen._1
                                 }
                                 catch (Exception caixaerro)
                                 {
+                                    conn_excel.Close();
                                     // A failing row shows its own box and the loop moves on, so
                                     // several bad rows mean several boxes.
                                     MessageBox.Show(caixaerro.ToString());
@@ -193,6 +195,7 @@ namespace obnefen._1
 
             catch (Exception)
             {
+                conn_acess.Close();
                 MessageBox.Show("Selecione o ficheiro .xdl", "Erro a ligar a base de dados", MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
             }
@@ -224,9 +227,9 @@ namespace obnefen._1
                         {
                             while (reader.Read())
                             {
+                                var conn_excel = new OleDbConnection();
                                 try
                                 {
-                                    var conn_excel = new OleDbConnection();
                                     var cmd = new OleDbCommand();
                                     string sqlexcel;
 
@@ -247,6 +250,7 @@ namespace obnefen._1
                                 }
                                 catch (Exception caixaerro)
                                 {
+                                    conn_excel.Close();
                                     MessageBox.Show(caixaerro.ToString());
                                 }
                             }
@@ -266,6 +270,7 @@ namespace obnefen._1
 
             catch (Exception)
             {
+                conn_acess.Close();
                 MessageBox.Show("Selecione o ficheiro .xdl", "Erro a ligar a base de dados", MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
             }
@@ -299,9 +304,9 @@ namespace obnefen._1
                         {
                             while (reader.Read())
                             {
+                                var conn_excel = new OleDbConnection();
                                 try
                                 {
-                                    var conn_excel = new OleDbConnection();
                                     var cmd = new OleDbCommand();
                                     string sqlexcel;
 
@@ -328,6 +333,7 @@ namespace obnefen._1
                                 }
                                 catch (Exception caixaerro)
                                 {
+                                    conn_excel.Close();
                                     MessageBox.Show(caixaerro.ToString());
                                 }
                             }
@@ -347,6 +353,7 @@ namespace obnefen._1
 
             catch (Exception)
             {
+                conn_acess.Close();
                 MessageBox.Show("Selecione o ficheiro .xdl", "Erro a ligar a base de dados", MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
             }

@@ -95,6 +95,7 @@ namespace obnefen._1
 
             catch (Exception)
             {
+                conn_acess.Close();
                 MessageBox.Show("Selecione o ficheiro .xdl", "Erro a ligar a base de dados", MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
             }

@@ -36,6 +36,7 @@ public class FexpimpTests
     public void Exportar_escreve_as_tres_folhas()
     {
         string pasta = Pasta(true);
+        Directory.Delete(Path.Combine(pasta, "Exportações"));
         List<string> caixas = Exportar(pasta, out string etiqueta);
 
         Assert.Equal(new[] { "|Familias Carregadas em ficheiro", "|Sub Familias Carregadas em ficheiro",
