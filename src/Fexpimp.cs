@@ -36,9 +36,8 @@ namespace obnefen._1
         private void btexp_Click(object sender, EventArgs e)
         {
             label1.Text = "Aguarde enquanto criamos o ficheiro... ";
-            string conn = dados_xdb.xdb_pub;
 
-            var con = new OleDbConnection(conn);
+            var con = new OleDbConnection(dados_xdb.xdb_pub);
             try
             {
                 con.Open();
@@ -120,10 +119,7 @@ namespace obnefen._1
         /// </summary>
         public static void inserir_familias(string ficheiro)
         {
-            string excel = ficheiro;
-            string conn = dados_xdb.xdb_pub;
-
-            var conn_acess = new OleDbConnection(conn);
+            var conn_acess = new OleDbConnection(dados_xdb.xdb_pub);
 
             try
             {
@@ -150,7 +146,7 @@ namespace obnefen._1
                                     // Jet 4.0 with Excel 8.0 reads and writes the .xls (97-2003)
                                     // format and is only available to 32-bit processes.
                                     conn_excel = new OleDbConnection(@"provider=Microsoft.Jet.OLEDB.4.0;Data Source='" +
-                                                                     excel + "';" +
+                                                                     ficheiro + "';" +
                                                                      "Extended Properties=Excel 8.0;");
                                     conn_excel.Open();
                                     cmd.Connection = conn_excel;
@@ -206,10 +202,7 @@ namespace obnefen._1
         /// </summary>
         public static void inserir_subfamilias(string ficheiro)
         {
-            string excel = ficheiro;
-            string conn = dados_xdb.xdb_pub;
-
-            var conn_acess = new OleDbConnection(conn);
+            var conn_acess = new OleDbConnection(dados_xdb.xdb_pub);
 
             try
             {
@@ -234,7 +227,7 @@ namespace obnefen._1
                                     string sqlexcel;
 
                                     conn_excel = new OleDbConnection(@"provider=Microsoft.Jet.OLEDB.4.0;Data Source='" +
-                                                                     excel + "';" +
+                                                                     ficheiro + "';" +
                                                                      "Extended Properties=Excel 8.0;");
                                     conn_excel.Open();
                                     cmd.Connection = conn_excel;
@@ -281,10 +274,7 @@ namespace obnefen._1
         /// </summary>
         public static void inserir_produtos(string ficheiro)
         {
-            string excel = ficheiro;
-            string conn = dados_xdb.xdb_pub;
-
-            var conn_acess = new OleDbConnection(conn);
+            var conn_acess = new OleDbConnection(dados_xdb.xdb_pub);
 
             try
             {
@@ -311,7 +301,7 @@ namespace obnefen._1
                                     string sqlexcel;
 
                                     conn_excel = new OleDbConnection(@"provider=Microsoft.Jet.OLEDB.4.0;Data Source='" +
-                                                                     excel + "';" +
+                                                                     ficheiro + "';" +
                                                                      "Extended Properties=Excel 8.0;");
                                     conn_excel.Open();
                                     cmd.Connection = conn_excel;

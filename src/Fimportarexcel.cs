@@ -54,9 +54,7 @@ namespace obnefen._1
         public static void importar_folha(string ficheiro, string folha, string colunas, string tabela,
                                           string campos, string mensagem)
         {
-            string conn = dados_xdb.xdb_pub;
-
-            var conn_acess = new OleDbConnection(conn);
+            var conn_acess = new OleDbConnection(dados_xdb.xdb_pub);
 
             try
             {
