@@ -128,9 +128,8 @@ namespace obnefen._1
                 if (conn_acess.State == System.Data.ConnectionState.Open)
                 {
                     string str = "select codigo,descricao,posicaofront from familias;";
-                    using (var conne = new OleDbCommand(str, conn_acess))
+                    using (var command = new OleDbCommand(str, conn_acess))
                     {
-                        var command = new OleDbCommand(str, conn_acess);
                         OleDbDataReader reader = command.ExecuteReader();
 
                         if (reader.HasRows)
@@ -211,9 +210,8 @@ namespace obnefen._1
                 if (conn_acess.State == System.Data.ConnectionState.Open)
                 {
                     string str = "select codigo,descricao,familia,posicao from subfamilias;";
-                    using (var conne = new OleDbCommand(str, conn_acess))
+                    using (var command = new OleDbCommand(str, conn_acess))
                     {
-                        var command = new OleDbCommand(str, conn_acess);
                         OleDbDataReader reader = command.ExecuteReader();
 
                         if (reader.HasRows)
@@ -285,9 +283,8 @@ namespace obnefen._1
                     // Only retail products (retalho=1) with a positive code are exported.
                     string str =
                         "select codigo,descricao,familia,subfam,unidade,iva,iva2,ivacompra,referencia,codbarras,precovenda,precocompra,isencao,pvp2,ordem,balanca,pvp3,pvp4,pvp5,codigopp,cozinha from produtos where codigo>0 and retalho=1";
-                    using (var conne = new OleDbCommand(str, conn_acess))
+                    using (var command = new OleDbCommand(str, conn_acess))
                     {
-                        var command = new OleDbCommand(str, conn_acess);
                         OleDbDataReader reader = command.ExecuteReader();
 
                         if (reader.HasRows)
