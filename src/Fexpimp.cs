@@ -140,7 +140,6 @@ namespace obnefen._1
                                 try
                                 {
                                     var cmd = new OleDbCommand();
-                                    string sqlexcel;
 
                                     // Jet 4.0 with Excel 8.0 reads and writes the .xls (97-2003)
                                     // format and is only available to 32-bit processes.
@@ -152,9 +151,8 @@ namespace obnefen._1
                                     // The column names must match the header row of the template's
                                     // Familias sheet exactly, accents included. A "$" after the
                                     // sheet name addresses the whole worksheet.
-                                    sqlexcel =
+                                    cmd.CommandText =
                                         "Insert into [Familias$] (codigo,descrição,posição) values(?,?,?)";
-                                    cmd.CommandText = sqlexcel;
                                     // OLE DB parameters are positional and the "?" names are
                                     // ignored, so the order here must follow the column list.
                                     // Every value is sent as text, and a DBNull becomes an empty
@@ -222,16 +220,14 @@ namespace obnefen._1
                                 try
                                 {
                                     var cmd = new OleDbCommand();
-                                    string sqlexcel;
 
                                     conn_excel = new OleDbConnection(@"provider=Microsoft.Jet.OLEDB.4.0;Data Source='" +
                                                                      ficheiro + "';" +
                                                                      "Extended Properties=Excel 8.0;");
                                     conn_excel.Open();
                                     cmd.Connection = conn_excel;
-                                    sqlexcel =
+                                    cmd.CommandText =
                                         "Insert into [SubFamilias$] (codigo,descricao,família,Posição) values(?,?,?,?)";
-                                    cmd.CommandText = sqlexcel;
                                     cmd.Parameters.AddWithValue("?", reader[0].ToString());
                                     cmd.Parameters.AddWithValue("?", reader[1].ToString());
                                     cmd.Parameters.AddWithValue("?", reader[2].ToString());
@@ -295,7 +291,6 @@ namespace obnefen._1
                                 try
                                 {
                                     var cmd = new OleDbCommand();
-                                    string sqlexcel;
 
                                     conn_excel = new OleDbConnection(@"provider=Microsoft.Jet.OLEDB.4.0;Data Source='" +
                                                                      ficheiro + "';" +
@@ -305,12 +300,11 @@ namespace obnefen._1
                                     // The database column isencao maps to codigoisencao, ordem to
                                     // Posição, and balanca to Balanca. There are 21 placeholders
                                     // for 21 columns.
-                                    sqlexcel =
+                                    cmd.CommandText =
                                         "Insert into [Produtos$] (codigo,descricao,familia,subfam,unidade,iva,iva2,ivacompra,referencia,codbarras,precovenda,precocompra,codigoisencao,pvp2,Posição,Balanca,pvp3,pvp4,pvp5,codigopp,cozinha) values(" +
                                         "?,?,?,?,?,?,?,?,?,?," +
                                         "?,?,?,?,?,?,?,?,?,?," +
                                         "?)";
-                                    cmd.CommandText = sqlexcel;
                                     // 21 must equal both the number of columns selected and the
                                     // number of placeholders.
                                     for (int i = 0; i < 21; i++)
