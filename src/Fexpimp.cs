@@ -84,8 +84,7 @@ namespace obnefen._1
                             // Overwrite is false, so a second export within the same minute throws
                             // and ends in the error box below.
                             fil.CopyTo(caminho, false);
-                            var file1 = new FileInfo(caminho);
-                            file1.SetAccessControl(fs);
+                            new FileInfo(caminho).SetAccessControl(fs);
                             // Families, subfamilies and products are written in that order. Each
                             // step opens its own connections and handles its own errors without
                             // throwing, so a failing step does not stop the next one.
