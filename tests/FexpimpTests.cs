@@ -36,7 +36,6 @@ public class FexpimpTests
     public void Exportar_escreve_as_tres_folhas()
     {
         string pasta = Pasta(true);
-        Directory.Delete(Path.Combine(pasta, "Exportações"));
         List<string> caixas = Exportar(pasta, out string etiqueta);
 
         Assert.Equal(new[] { "|Familias Carregadas em ficheiro", "|Sub Familias Carregadas em ficheiro",
@@ -89,7 +88,7 @@ public class FexpimpTests
     {
         string pasta = Pasta(false);
         Assert.Equal("ERRO!", Exportar(pasta, out _).Single().Split('|')[0]);
-        Assert.Empty(Directory.GetFiles(Path.Combine(pasta, "Exportações")));
+        Assert.False(Directory.Exists(Path.Combine(pasta, "Exportações")));
 
         pasta = Pasta(true);
         string ligacao = dados_xdb.xdb_pub;
@@ -102,14 +101,14 @@ public class FexpimpTests
         {
             dados_xdb.xdb_pub = ligacao;
         }
-        Assert.Empty(Directory.GetFiles(Path.Combine(pasta, "Exportações")));
+        Assert.False(Directory.Exists(Path.Combine(pasta, "Exportações")));
     }
 
-    /// <summary>A new working directory with an empty Exportações and, with dados, a copy of data/.</summary>
+    /// <summary>A new working directory holding, with dados, a copy of data/.</summary>
     private static string Pasta(bool dados)
     {
         string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(Path.Combine(pasta, "Exportações"));
+        Directory.CreateDirectory(pasta);
         if (dados)
         {
             Directory.CreateDirectory(Path.Combine(pasta, "data"));
